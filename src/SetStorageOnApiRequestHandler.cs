@@ -22,7 +22,10 @@ public class SetStorageOnApiRequestHandler
     /// </summary>
     public async Task InvokeAsync(HttpContext context, IStorageOnApiRequestHandler storageOnApiRequestHandler)
     {
-        var token = context.RequestAborted;
+        // A null context falls back to a token that never cancels.
+        var token = context?.RequestAborted ?? System.Threading.CancellationToken.None;
+        // Awaited before the next step so later components see the branch version already set;
+        // if the handler throws or is cancelled, the rest of the pipeline never runs.
 
         var result = await storageOnApiRequestHandler.HandleAsync(token);
         

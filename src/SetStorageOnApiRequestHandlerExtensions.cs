@@ -18,6 +18,8 @@ public static class SetStorageOnApiRequestHandlerExtensions
     /// <summary>
     /// Sets up storage on API request handling middleware
     /// and only works for requests whose path contains "/operations"
+    /// Position in the pipeline matters: only steps registered after this one see the stored
+    /// version.
     /// </summary>
     public static IApplicationBuilder UseSetStorageContextMiddleware(this IApplicationBuilder builder)
         => builder.UseWhen(
