@@ -23,10 +23,10 @@ public class SetStorageOnApiRequestHandler
     public async Task InvokeAsync(HttpContext context, IStorageOnApiRequestHandler storageOnApiRequestHandler)
     {
         // A null context falls back to a token that never cancels.
-        var token = context?.RequestAborted ?? System.Threading.CancellationToken.None;
+        var token = context?.RequestAborted ?? CancellationToken.None;
+
         // Awaited before the next step so later components see the branch version already set;
         // if the handler throws or is cancelled, the rest of the pipeline never runs.
-
         var result = await storageOnApiRequestHandler.HandleAsync(token);
         
         // Set before _next so downstream components see this version.
